@@ -68,12 +68,12 @@ namespace PartyBox
             string xpath = "lang/settings/";
             string fileContent = "";
 
-            if (settings.useAssembly || !File.Exists(Path.Combine(DependencyService.Get<IGetPath>().GetPath(), "rtb-partybox.lang")))
+            if (settings.useAssembly || !File.Exists(Path.Combine(DependencyService.Get<IGetPath>().GetPath(), "obvovan-partybox.lang")))
             {
                 Log.Warning(TAG, "reading language from assembly...");
 
                 var asm = typeof(Helper.LoadResourceText).GetTypeInfo().Assembly;
-                var stream = asm.GetManifestResourceStream("PartyBox.Resources.rtb-partybox.lang");
+                var stream = asm.GetManifestResourceStream("PartyBox.Resources.obvovan-partybox.lang");
 
                 using (var reader = new StreamReader(stream))
                 {
@@ -82,7 +82,7 @@ namespace PartyBox
             }
             else
             {
-                fileContent = File.ReadAllText(Path.Combine(DependencyService.Get<IGetPath>().GetPath(), "rtb-partybox.lang"));
+                fileContent = File.ReadAllText(Path.Combine(DependencyService.Get<IGetPath>().GetPath(), "obvovan-partybox.lang"));
             }
 
             var xmlDoc = new XmlDocument();
@@ -158,7 +158,7 @@ namespace PartyBox
 
             switch (dialog)
             {
-                case "Translation": file = "rtb-partybox.lang"; break;
+                case "Translation": file = "obvovan-partybox.lang"; break;
                 case "Truth or Dare - Truth": file = "TOD.tod-truth.txt"; break;
                 case "Truth or Dare - Dare": file = "TOD.tod-dare.txt"; break;
                 case "Truth or Dare - Instructions": file = "TOD.instructions.txt"; break;
