@@ -1,9 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xunit;
 
@@ -62,6 +59,62 @@ namespace PartyBox.Tests
                     Assert.NotEqual(players[i - 1], players[i]);
                 }
                 Assert.Contains("[alert] INFO: " + File.ReadAllText(session.Device("TOD/instructions.txt")), output);
+            }
+        }
+
+        [Fact]
+        public void Tod_with_only_truth_and_no_duplicates_shows_each_truth_once_on_dare()
+        {
+            using (var session = new Session())
+            {
+                string output = session.Run(new[] { "tap todHead", "check cbOnlyTruth", "check cbRemoveQuestion", "click btnStart" }
+                    .Concat(Session.Repeat(13, "click btnDare")).ToArray());
+
+                string[] questions = Session.Shown(output, "question").Skip(5).ToArray();
+                Assert.Equal(session.Lines("TOD/tod-truth.txt").OrderBy(q => q), questions.Take(12).OrderBy(q => q));
+                Assert.Equal(questions[11], questions[12]);
+                Assert.Equal("Truth", session.Find<Button>("btnDare").Text);
+            }
+        }
+
+        [Fact]
+        public void Ind_shows_each_question_once_on_a_double_tap()
+        {
+            using (var session = new Session())
+            {
+                string output = session.Run(new[] { "tap indHead", "tap question" }.Concat(Session.Repeat(13, "doubletap question"))
+                    .Concat(new[] { "click btnInstructions" }).ToArray());
+
+                string[] questions = Session.Shown(output, "question").Skip(3).ToArray();
+                Assert.Equal(session.Lines("IND/ind-questions.txt").OrderBy(q => q), questions.Take(12).OrderBy(q => q));
+                Assert.Equal(questions[11], questions[12]);
+                Assert.Contains("Nothing there takes a tap.", output);
+                Assert.Contains("[alert] INFO: " + File.ReadAllText(session.Device("IND/instructions.txt")), output);
+            }
+        }
+
+        [Fact]
+        public void Bkc_turns_and_hides_cards_and_ends_after_the_deck()
+        {
+            using (var session = new Session())
+            {
+                string output = session.Run(new[] { "tap bkcHead", "tap imgCard", "tap imgCard" }.Concat(Session.Repeat(52, "swipe imgCard"))
+                    .Concat(new[] { "click btnInstructions" }).ToArray());
+
+                string[] cards = Session.Shown(output, "imgCard");
+                string[] titles = Session.Shown(output, "title");
+                Assert.Equal("PartyBox.Resources.gfx.cards.blank.png", cards[1]);
+                Assert.Equal("", titles[3]);
+                Assert.Equal(52, cards.Skip(2).Take(53).Where((c, i) => i != 1).Distinct().Count());
+                Assert.Equal("Game ended!", titles[55]);
+                Assert.Equal("PartyBox.Resources.gfx.cards.blank.png", cards[55]);
+                Assert.Contains("[alert] INFO: " + File.ReadAllText(session.Device("BKC/instructions.txt")), output);
+
+                string rank = cards[2].Substring("PartyBox.Resources.gfx.cards.".Length, 1);
+                string data = File.ReadAllText(session.Device("BKC/bkc-gamedata.txt"));
+                Assert.Contains("<title>" + titles[2] + "</title>", data);
+                Assert.Equal(rank, new PartyBox.Helper.Dealer().ParseTxtToNum(System.Xml.Linq.XDocument.Parse(data).Root.Elements()
+                    .First(e => (string)e.Element("title") == titles[2]).Name.LocalName));
             }
         }
     }

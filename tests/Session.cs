@@ -64,11 +64,16 @@ namespace PartyBox.Tests
             set { File.WriteAllText(Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "partybox-config.xml"), value); }
         }
 
-        // What the terminal showed for a named element: one value a screen, the first screen that of the start, then one a command.
+        // What the terminal showed: one screen at the start, then one a command.
+        public static string[] Screens(string output)
+        {
+            return output.Split(new[] { "\n=== " }, StringSplitOptions.None).Skip(1).ToArray();
+        }
+
+        // What the terminal showed for a named element, screen by screen.
         public static string[] Shown(string output, string name)
         {
-            return output.Split(new[] { "\n=== " }, StringSplitOptions.None).Skip(1)
-                .Select(screen => Regex.Match(screen, @"^\d+\. \w+ " + name + ": (.*?)\r?$", RegexOptions.Multiline))
+            return Screens(output).Select(screen => Regex.Match(screen, @"^\d+\. \w+ " + name + ": (.*?)\r?$", RegexOptions.Multiline))
                 .Select(m => m.Success ? m.Groups[1].Value : null).ToArray();
         }
 
