@@ -32,10 +32,10 @@ namespace PartyBox.Tests
         {
             using (var session = new Session())
             {
-                session.Run("tap todHead", "type edAddPlayer Anna", "click 8", "type edAddPlayer Ben", "click 8", "type edAddPlayer Anna", "click 8",
+                string output = session.Run("tap todHead", "type edAddPlayer Anna", "click 8", "type edAddPlayer Ben", "click 8", "type edAddPlayer Anna", "click 8",
                     "type edAddPlayer  ", "click 8", "type edAddPlayer Carl", "click 8", "type edAddPlayer Ben", "click 9", "select playerListView 2");
 
-                Assert.Equal(new[] { "Anna", "Carl" }, session.Find<ListView>("playerListView").ItemsSource.Cast<string>());
+                Assert.Equal("1) Anna 2) Carl", Session.Shown(output, "playerListView").Last());
                 Assert.Equal("Carl", session.Find<Editor>("edAddPlayer").Text);
             }
         }

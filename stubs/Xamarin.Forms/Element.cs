@@ -48,12 +48,6 @@ namespace Xamarin.Forms
             item.Parent = owner;
             base.InsertItem(index, item);
         }
-
-        protected override void SetItem(int index, T item)
-        {
-            item.Parent = owner;
-            base.SetItem(index, item);
-        }
     }
 
     public class View : Element

@@ -45,7 +45,6 @@ namespace Xamarin.Forms
 
     public class RowDefinition
     {
-        public GridLength Height { get; set; }
     }
 
     public class ColumnDefinition
@@ -55,9 +54,7 @@ namespace Xamarin.Forms
 
     public enum GridUnitType
     {
-        Absolute,
-        Star,
-        Auto
+        Star
     }
 
     public struct GridLength

@@ -9,13 +9,6 @@ namespace Xamarin.Forms
     {
         private Page mainPage;
 
-        public Application()
-        {
-            Current = this;
-        }
-
-        public static Application Current { get; private set; }
-
         public Page MainPage
         {
             get { return mainPage; }
