@@ -14,6 +14,12 @@ namespace PartyBox.Tests
     {
         private const string Cards = "PartyBox.Resources.gfx.cards.";
 
+        // The dealt card's image, line 5 of Random's page, screen by screen.
+        private static string[] DealtImages(string output)
+        {
+            return output.Split('\n').Where(l => l.StartsWith("5. Image: ")).Select(l => l.Trim().Substring(10)).ToArray();
+        }
+
         [Fact]
         public void Random_deals_decks_until_they_end()
         {
@@ -23,12 +29,12 @@ namespace PartyBox.Tests
                 string[] ended = Session.Shown(bridge, "lblEnd");
                 Assert.Equal("Game ended! Load new game above.", ended.Last());
                 Assert.Null(ended[55]);
-                string[] images = bridge.Split('\n').Where(l => l.StartsWith("5. Image: ")).Select(l => l.Trim().Substring(10)).ToArray();
+                string[] images = DealtImages(bridge);
                 Assert.Equal(52, images.Skip(1).Take(52).Distinct().Count());
                 Assert.Equal(Cards + "blank.png <tap>", images.Last());
 
                 string skat = session.Run(new[] { "tap rndHead", "pick picker 3", "click btnLoad" }.Concat(Session.Repeat(33, "tap 5")).ToArray());
-                string[] skatImages = skat.Split('\n').Where(l => l.StartsWith("5. Image: ")).Select(l => l.Trim().Substring(10)).ToArray();
+                string[] skatImages = DealtImages(skat);
                 Assert.Equal(32, skatImages.Skip(1).Take(32).Distinct().Count());
                 Assert.All(skatImages.Skip(1).Take(32), c => Assert.Contains(c.Substring(Cards.Length, 1), "789TJQKA"));
                 Assert.Equal("Game ended! Load new game above.", Session.Shown(skat, "lblEnd").Last());

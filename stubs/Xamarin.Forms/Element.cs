@@ -10,6 +10,9 @@ namespace Xamarin.Forms
     {
         internal Dictionary<string, object> NameScope;
 
+        // the single child of a ContentView or a ContentPage
+        private protected View content;
+
         public Element Parent { get; internal set; }
 
         // the x:Name that the XAML gave the element
@@ -17,7 +20,14 @@ namespace Xamarin.Forms
 
         internal virtual IEnumerable<Element> LogicalChildren
         {
-            get { yield break; }
+            get { if (content != null) yield return content; }
+        }
+
+        private protected void SetContent(View value)
+        {
+            content = value;
+            if (value != null)
+                value.Parent = this;
         }
 
         public T FindByName<T>(string name)
@@ -67,22 +77,10 @@ namespace Xamarin.Forms
 
     public class ContentView : View
     {
-        private View content;
-
         public View Content
         {
             get { return content; }
-            set
-            {
-                content = value;
-                if (value != null)
-                    value.Parent = this;
-            }
-        }
-
-        internal override IEnumerable<Element> LogicalChildren
-        {
-            get { if (content != null) yield return content; }
+            set { SetContent(value); }
         }
     }
 

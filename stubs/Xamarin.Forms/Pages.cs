@@ -79,22 +79,10 @@ namespace Xamarin.Forms
 
     public class ContentPage : Page
     {
-        private View content;
-
         public View Content
         {
             get { return content; }
-            set
-            {
-                content = value;
-                if (value != null)
-                    value.Parent = this;
-            }
-        }
-
-        internal override IEnumerable<Element> LogicalChildren
-        {
-            get { if (content != null) yield return content; }
+            set { SetContent(value); }
         }
     }
 
@@ -134,16 +122,16 @@ namespace Xamarin.Forms
 
     public static class DependencyService
     {
-        private static readonly Dictionary<Type, Func<object>> services = new Dictionary<Type, Func<object>>();
+        private static readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
 
         public static void RegisterSingleton<T>(T instance) where T : class
         {
-            services[typeof(T)] = () => instance;
+            services[typeof(T)] = instance;
         }
 
         public static T Get<T>() where T : class
         {
-            return services.TryGetValue(typeof(T), out Func<object> get) ? (T)get() : null;
+            return services.TryGetValue(typeof(T), out object service) ? (T)service : null;
         }
     }
 }

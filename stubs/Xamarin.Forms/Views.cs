@@ -73,13 +73,11 @@ namespace Xamarin.Forms
     public class ListView : View
     {
         public IEnumerable ItemsSource { get; set; }
-        public object SelectedItem { get; private set; }
 
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
 
         internal void Select(object item)
         {
-            SelectedItem = item;
             ItemSelected?.Invoke(this, new SelectedItemChangedEventArgs(item));
         }
     }

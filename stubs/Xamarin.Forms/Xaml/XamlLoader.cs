@@ -30,28 +30,18 @@ namespace Xamarin.Forms.Xaml
         private const string FormsNamespace = "http://xamarin.com/schemas/2014/forms";
         private static readonly XNamespace XamlNamespace = "http://schemas.microsoft.com/winfx/2009/xaml";
 
-        public static TXaml LoadFromXaml<TXaml>(this TXaml view, Type callingType)
+        // resource: the name under which the build step embedded the page's .xaml
+        public static TXaml LoadFromXaml<TXaml>(this TXaml view, Type callingType, string resource)
         {
-            XElement root = FindXaml(callingType);
+            XElement root;
+            using (Stream stream = callingType.Assembly.GetManifestResourceStream(resource))
+            {
+                root = XDocument.Load(stream).Root;
+            }
             var loader = new Loader { Root = (Element)(object)view, CallingType = callingType };
             loader.Root.NameScope = new Dictionary<string, object>();
             loader.Apply(root, view);
             return view;
-        }
-
-        private static XElement FindXaml(Type callingType)
-        {
-            Assembly assembly = callingType.Assembly;
-            foreach (string name in assembly.GetManifestResourceNames().Where(n => n.EndsWith(".xaml")))
-            {
-                using (Stream stream = assembly.GetManifestResourceStream(name))
-                {
-                    XElement root = XDocument.Load(stream).Root;
-                    if ((string)root.Attribute(XamlNamespace + "Class") == callingType.FullName)
-                        return root;
-                }
-            }
-            throw new InvalidOperationException("No XAML for " + callingType.FullName);
         }
 
         private class Loader
