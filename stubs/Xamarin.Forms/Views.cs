@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace Xamarin.Forms
@@ -72,12 +73,26 @@ namespace Xamarin.Forms
 
     public class ListView : View
     {
-        public IEnumerable ItemsSource { get; set; }
+        private IEnumerable itemsSource;
+        private object selectedItem;
+
+        // A new source clears a selection that it doesn't hold, and says so with a null item.
+        public IEnumerable ItemsSource
+        {
+            get { return itemsSource; }
+            set
+            {
+                itemsSource = value;
+                if (selectedItem != null && (value == null || !value.Cast<object>().Contains(selectedItem)))
+                    Select(null);
+            }
+        }
 
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
 
         internal void Select(object item)
         {
+            selectedItem = item;
             ItemSelected?.Invoke(this, new SelectedItemChangedEventArgs(item));
         }
     }
