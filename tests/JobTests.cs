@@ -33,10 +33,13 @@ namespace PartyBox.Tests
             using (var session = new Session())
             {
                 string output = session.Run("tap todHead", "type edAddPlayer Anna", "click 8", "type edAddPlayer Ben", "click 8", "type edAddPlayer Anna", "click 8",
-                    "type edAddPlayer  ", "click 8", "type edAddPlayer Carl", "click 8", "type edAddPlayer Ben", "click 9", "select playerListView 2");
+                    "type edAddPlayer  ", "click 8", "type edAddPlayer Carl", "click 8", "type edAddPlayer Ben", "click 9", "select playerListView 2", "click 9");
 
-                Assert.Equal("1) Anna 2) Carl", Session.Shown(output, "playerListView").Last());
-                Assert.Equal("Carl", session.Find<Editor>("edAddPlayer").Text);
+                string[] lists = Session.Shown(output, "playerListView");
+                Assert.Equal("1) Anna 2) Carl", lists[lists.Length - 2]);
+                Assert.Equal("Carl", Session.Shown(output, "edAddPlayer")[lists.Length - 2]);
+                Assert.Equal("1) Anna", lists.Last());
+                Assert.Equal("", session.Find<Editor>("edAddPlayer").Text);
             }
         }
 

@@ -116,7 +116,7 @@ namespace PartyBox
 
 		void PlayerListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
 		{
-			 edAddPlayer.Text = e.SelectedItem.ToString();
+			 if (e.SelectedItem != null) edAddPlayer.Text = e.SelectedItem.ToString();
 		}
 
 		void BtnStart_Clicked(object sender, EventArgs e)
