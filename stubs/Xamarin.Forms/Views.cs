@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 
 namespace Xamarin.Forms
@@ -76,14 +75,14 @@ namespace Xamarin.Forms
         private IEnumerable itemsSource;
         private object selectedItem;
 
-        // A new source clears a selection that it doesn't hold, and says so with a null item.
+        // A new source drops the selection, and says so with a null item.
         public IEnumerable ItemsSource
         {
             get { return itemsSource; }
             set
             {
                 itemsSource = value;
-                if (selectedItem != null && (value == null || !value.Cast<object>().Contains(selectedItem)))
+                if (selectedItem != null)
                     Select(null);
             }
         }
