@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Xml;
@@ -15,8 +16,8 @@ namespace PartyBox
         
         private string imageloc = "PartyBox.Resources.gfx.cards.";
         private Boolean countCards = false;
-        private System.Collections.Generic.List<String> cards = new System.Collections.Generic.List<String>();
-        private System.Collections.Generic.List<System.Collections.Generic.List<String>> gamedata = new System.Collections.Generic.List<System.Collections.Generic.List<String>>();
+        private List<String> cards = new List<String>();
+        private List<List<String>> gamedata = new List<List<String>>();
 
         private string txtGameEndedTitle = "Game ended!";
         private string txtGameEndedDesc = "Return to main menu to restart 'Big King's Cup'";
@@ -52,13 +53,13 @@ namespace PartyBox
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
             xmlDoc.LoadXml(data);
-            XmlNodeList xmlList = ((XmlElement)xmlDoc.SelectSingleNode("bkc")).ChildNodes;
+            XmlNodeList xmlList = xmlDoc.SelectSingleNode("bkc").ChildNodes;
             foreach (XmlNode node in xmlList)
             {
                 string key = dealer.ParseTxtToNum(node.Name);
                 string title = node.SelectSingleNode("title").InnerText;
                 string description = node.SelectSingleNode("desc").InnerText;
-                gamedata.Add(new System.Collections.Generic.List<string>() { key, title, description });
+                gamedata.Add(new List<string>() { key, title, description });
             }
             this.countCards = !config.infiniteCards;
             if(config.translate)this.translate();
@@ -67,7 +68,7 @@ namespace PartyBox
         private void translate()
         {
             Interfaces.Config config = new Interfaces.Config();
-            string xPathStart = "lang/" + "bkc" +"/";
+            string xPathStart = "lang/bkc/";
             string content = "";
             if(config.useAssembly || !File.Exists(Path.Combine(DependencyService.Get<IGetPath>().GetPath(), "obvovan-partybox.lang")))
             {
@@ -88,7 +89,7 @@ namespace PartyBox
             xmlDoc.LoadXml(content);
             try
             {
-                XmlNodeList xmlList = ((XmlElement)xmlDoc.SelectSingleNode(xPathStart + "button")).ChildNodes;
+                XmlNodeList xmlList = xmlDoc.SelectSingleNode(xPathStart + "button").ChildNodes;
                 foreach(XmlNode node in xmlList)
                 {
                     string key = node.SelectSingleNode("name").InnerText;
@@ -96,8 +97,8 @@ namespace PartyBox
                     Button item = page.FindByName<Button>(key);
                     item.Text = text;
                 }
-                this.txtGameEndedTitle = ((XmlElement)xmlDoc.SelectSingleNode(xPathStart + "extra/" + "gameEndedTitle")).InnerText;
-                this.txtGameEndedDesc = ((XmlElement)xmlDoc.SelectSingleNode(xPathStart + "extra/" + "gameEndedDesc")).InnerText;
+                this.txtGameEndedTitle = xmlDoc.SelectSingleNode(xPathStart + "extra/gameEndedTitle").InnerText;
+                this.txtGameEndedDesc = xmlDoc.SelectSingleNode(xPathStart + "extra/gameEndedDesc").InnerText;
             }
             catch (Exception e)
             {
@@ -108,7 +109,7 @@ namespace PartyBox
         private void addDescription(string card)
         {
             string key = card.Substring(0, 1);
-            foreach (System.Collections.Generic.List<String> library in this.gamedata)
+            foreach (List<String> library in this.gamedata)
             {
                 if (library[0] == key)
                 {
