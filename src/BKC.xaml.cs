@@ -109,12 +109,12 @@ namespace PartyBox
         private void addDescription(string card)
         {
             string key = card.Substring(0, 1);
-            foreach (List<String> library in this.gamedata)
+            foreach (List<String> rule in this.gamedata)
             {
-                if (library[0] == key)
+                if (rule[0] == key)
                 {
-                    this.title.Text = library[1];
-                    this.desc.Text = library[2];
+                    this.title.Text = rule[1];
+                    this.desc.Text = rule[2];
                     break;
                 }
             }
