@@ -80,8 +80,7 @@ namespace PartyBox {
 					dare.Remove(s);
 				}
 			} else {
-				string tod = "";
-				tod = File.ReadAllText(System.IO.Path.Combine(path, "tod-truth.txt"));
+				string tod = File.ReadAllText(System.IO.Path.Combine(path, "tod-truth.txt"));
 				truth.AddRange(tod.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None));
 				List<string> remove = new List<string>();
 				foreach (string s in truth) {
@@ -212,12 +211,9 @@ namespace PartyBox {
 		}
 
 		private int getRnd(int min, int max) {
-			int selected = -1;
 			Random rnd = new Random();
 
-			selected = rnd.Next(min, max);
-
-			return selected;
+			return rnd.Next(min, max);
 		}
 
 		private void Instructions_Clicked(object sender, EventArgs e) {
