@@ -153,10 +153,10 @@ namespace PartyBox
 
             var url = tbUrl.Text;
             var data = "";
-            var dialog = picker.SelectedItem.ToString();
+            var content = picker.SelectedItem.ToString();
             var file = "/";
 
-            switch (dialog)
+            switch (content)
             {
                 case "Translation": file = "obvovan-partybox.lang"; break;
                 case "Truth or Dare - Truth": file = "TOD.tod-truth.txt"; break;

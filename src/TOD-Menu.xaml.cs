@@ -78,8 +78,8 @@ namespace PartyBox
 				{
 					string name = btn.SelectSingleNode("name").InnerText;
 					string text = btn.SelectSingleNode("text").InnerText;
-					Button btnBtn = page.FindByName<Button>(name);
-					btnBtn.Text = text;
+					Button button = page.FindByName<Button>(name);
+					button.Text = text;
 				}
 			}
 			catch (Exception ex)
