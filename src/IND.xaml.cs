@@ -39,27 +39,27 @@ namespace PartyBox
                     text = reader.ReadToEnd();
                 }
                 questions.AddRange(text.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None));
-                List<string> probToRemove = new List<string>();
-                foreach (string prob in questions)
+                List<string> comments = new List<string>();
+                foreach (string line in questions)
                 {
-                    if (prob.StartsWith("<!--"))
-                        probToRemove.Add(prob);
+                    if (line.StartsWith("<!--"))
+                        comments.Add(line);
                 }
-                foreach (string prob in probToRemove)
-                    questions.Remove(prob);
+                foreach (string line in comments)
+                    questions.Remove(line);
             }
             else
             {
                 string text = File.ReadAllText(filepath);
                 questions.AddRange(text.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None));
-                List<string> probToRemove = new List<string>();
-                foreach (string prob in questions)
+                List<string> comments = new List<string>();
+                foreach (string line in questions)
                 {
-                    if (prob.StartsWith("<!--"))
-                        probToRemove.Add(prob);
+                    if (line.StartsWith("<!--"))
+                        comments.Add(line);
                 }
-                foreach (string prob in probToRemove)
-                    questions.Remove(prob);
+                foreach (string line in comments)
+                    questions.Remove(line);
             }
             Log.Warning(TAG, "should translate " + settings.translate.ToString());
             if(settings.translate)
