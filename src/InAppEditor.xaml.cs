@@ -11,7 +11,7 @@ using Xamarin.Forms.Xaml;
 namespace PartyBox {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InAppEditor : ContentPage {
-        private PartyBox.Interfaces.Config settings;
+        private Config settings;
         private string[] files = {
             "Translation",
             "Truth or Dare - Truth",
@@ -31,7 +31,7 @@ namespace PartyBox {
         }
 
         private void init() {
-            settings = new PartyBox.Interfaces.Config();
+            settings = new Config();
             if (settings.translate) translate();
 
             // create picker-files

@@ -67,7 +67,7 @@ namespace PartyBox
                         settings.translate = false;
                 } else {
 
-                    System.Xml.XmlDocument xml = new System.Xml.XmlDocument ();
+                    XmlDocument xml = new XmlDocument ();
                     xml.XmlResolver = null;
                     xml.Load (configPath);
                     try {
