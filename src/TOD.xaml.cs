@@ -21,6 +21,7 @@ namespace PartyBox {
 		private List<string> player = new List<string>();
 
 		private int lastPlayer = -1;
+		private Random rnd = new Random();
 		private string tbDummy = "";
 		private string tbPlayerDummy = "";
 
@@ -211,8 +212,6 @@ namespace PartyBox {
 		}
 
 		private int getRnd(int min, int max) {
-			Random rnd = new Random();
-
 			return rnd.Next(min, max);
 		}
 
