@@ -110,6 +110,7 @@ namespace PartyBox
                 if (status != PermissionStatus.Granted) {
                     var results = await CrossPermissions.Current.RequestPermissionsAsync (new[] { Permission.Storage });
                     Log.Warning (TAG, "PERM STATUS: " + results?.ToString ());
+                    this.permGranted = results?[Permission.Storage] == PermissionStatus.Granted;
                 } else {
                     this.permGranted = true;
                 }
