@@ -285,7 +285,7 @@ namespace PartyBox
             }
             catch
             {
-
+                DisplayAlert("ERROR", "Enter a smallest and a highest whole number, the smallest not above the highest.", "OK");
             }
         }
 

@@ -54,8 +54,9 @@ namespace PartyBox.Tests
                     "pick picker 5", "click btnLoad", "tap 5", "pick picker 6", "click btnLoad", "tap 6");
 
                 string[] alerts = output.Split('\n').Where(l => l.StartsWith("[alert]")).ToArray();
-                Assert.Single(alerts);
+                Assert.Equal(2, alerts.Length);
                 Assert.Matches(@"^\[alert\] Selected new Random: [345] \[OK\]", alerts[0]);
+                Assert.StartsWith("[alert] ERROR: Enter a smallest and a highest whole number", alerts[1]);
                 string[] screens = Session.Screens(output);
                 Assert.Matches(@"\n5\. Image: PartyBox\.Resources\.gfx\.dices\.[1-6]\.png <tap>", screens[11]);
                 Assert.Matches(@"\n6\. Image: PartyBox\.Resources\.gfx\.dices\.[1-6]\.png\r?\n7\. Image: PartyBox\.Resources\.gfx\.dices\.[1-6]\.png", screens[14]);
